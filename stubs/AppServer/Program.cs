@@ -18,18 +18,13 @@ namespace AppServer {
         static string connection;
         string user, company;
 
-        public static ServiceHost Open(string address, string service, string dbFile) {
-            connection = "Data Source=" + dbFile;
-            var host = new ServiceHost(typeof(Service));
-            host.AddServiceEndpoint(typeof(IDataGatewayService),
-                new NetTcpBinding(SecurityMode.None), "net.tcp://" + address + "/" + service);
-            host.Open();
-            return host;
-        }
-
         static void Main(string[] args) {
-            var host = Open(args[0], args[1], args[2]);
-            Console.WriteLine("Listening on " + host.Description.Endpoints[0].Address);
+            connection = "Data Source=" + args[2];
+            var host = new ServiceHost(typeof(Service));
+            var endpoint = host.AddServiceEndpoint(typeof(IDataGatewayService),
+                new NetTcpBinding(SecurityMode.None), "net.tcp://" + args[0] + "/" + args[1]);
+            host.Open();
+            Console.WriteLine("Listening on " + endpoint.Address);
             Thread.Sleep(Timeout.Infinite);
         }
 
@@ -42,9 +37,13 @@ namespace AppServer {
                 foreach (var value in values) command.Parameters.Add(new SqliteParameter { Value = value });
                 var table = new DataTable("Rows");
                 using (var reader = command.ExecuteReader()) {
-                    bool reads = reader.FieldCount > 0;
-                    table.Load(reader);
-                    count = reads ? table.Rows.Count : reader.RecordsAffected;
+                    for (int i = 0; i < reader.FieldCount; i++) table.Columns.Add(reader.GetName(i), typeof(object));
+                    while (reader.Read()) {
+                        var row = new object[reader.FieldCount];
+                        reader.GetValues(row);
+                        table.Rows.Add(row);
+                    }
+                    count = reader.FieldCount > 0 ? table.Rows.Count : reader.RecordsAffected;
                 }
                 return table;
             }
@@ -59,7 +58,8 @@ namespace AppServer {
             return "\"" + name.Replace("\"", "\"\"") + "\"";
         }
 
-        // A result that carries rows: the table written as XML with its schema.
+        // A result that carries rows, and the Delta of AS_ApplyUpdates: the table written as XML with
+        // its schema. Mono's serializer takes no object[] in an object-typed part.
         static string Packet(DataTable table) {
             var writer = new StringWriter();
             table.WriteXml(writer, XmlWriteMode.WriteSchema);
@@ -86,7 +86,9 @@ namespace AppServer {
             out int ErrorCount, ref object OwnerData) {
             LoggedIn();
             var errors = new List<string>();
-            foreach (object[] row in (object[])Delta) {
+            var delta = new DataTable();
+            delta.ReadXml(new StringReader((string)Delta));
+            foreach (var row in delta.Rows.Cast<DataRow>().Select(r => r.ItemArray)) {
                 if (MaxErrors >= 0 && errors.Count > MaxErrors) break;
                 try {
                     Run("INSERT INTO " + Quote(ProviderName) + " VALUES ("
@@ -128,7 +130,7 @@ namespace AppServer {
 
         public void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData) {
             LoggedIn();
-            Run(CommandText, Params as object[] ?? new[] { Params });
+            Run(CommandText, Params);
         }
 
         public int ProgramLogin(object[] pDataIN, out object[] pDataOUT, out string pStError) {
