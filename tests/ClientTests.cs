@@ -193,6 +193,14 @@ public class ClientTests : IDisposable {
             () => client.Generic(DBNull.Value, out dataOut)).Message);
         parameters = null;
         Assert.Throws<COMException>(() => client.AS_Execute("Cargos", "DELETE FROM Cargos", ref parameters, ref owner));
+
+        string error;
+        client.Set_Appserver(address, "DataGateway");
+        Login("", out dataOut, out error);
+        StopServer();
+        StartServer();
+        Assert.Equal("Usuario y clave son obligatorios", Assert.Throws<COMException>(
+            () => Sql("SELECT * FROM Cargos")).Message);
     }
 
     [Fact]
