@@ -388,13 +388,16 @@ namespace DataGateway {
 
         /// <summary>
         /// The arguments are stored before the channel is built, so InicializaServer can rebuild
-        /// the same endpoint. The previous channel is replaced without being closed.
+        /// the same endpoint. The previous channel, often faulted, is aborted once the new one is
+        /// built.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB) {
             g_valueA = valueA;
             g_valueB = valueB;
 
+            IDataGatewayService previous = com;
             com = new ServiceWrapper<IDataGatewayService>(valueA,valueB).Channel;
+            if (previous != null) ((IClientChannel)previous).Abort();
         }
 
         public void Dispose() {
