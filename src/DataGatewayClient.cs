@@ -34,8 +34,8 @@ namespace DataGateway {
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_address;
+        private string g_service;
 
         #region Implementacion de Interface Midas.IAppServer
         
@@ -380,7 +380,7 @@ namespace DataGateway {
             // The channel is rebuilt from the last Set_Appserver arguments, then the stored login
             // is replayed. Only a login result of 1 is treated as failure. A login that fails with
             // a communication error or a timeout returns 0, so the retry still goes ahead.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_address, g_service);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1) {
                 throw new COMException(g_Txterror);
             }
@@ -391,12 +391,12 @@ namespace DataGateway {
         /// the same endpoint. The previous channel, often faulted, is aborted once the new one is
         /// built.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB) {
-            g_valueA = valueA;
-            g_valueB = valueB;
+        public void Set_Appserver(string address, string service) {
+            g_address = address;
+            g_service = service;
 
             IDataGatewayService previous = com;
-            com = new ServiceWrapper<IDataGatewayService>(valueA,valueB).Channel;
+            com = new ServiceWrapper<IDataGatewayService>(address,service).Channel;
             if (previous != null) ((IClientChannel)previous).Abort();
         }
 

@@ -11,9 +11,9 @@ namespace DataGateway {
     public interface IDataGatewayClient {
 
         /// <summary>
-        /// Builds the channel from valueA and valueB, which are also kept for reconnects.
+        /// Builds the channel from address and service, which are also kept for reconnects.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string address, string service);
         /// <summary>
         /// On connection failures or timeouts this returns 0 instead of throwing.
         /// </summary>
