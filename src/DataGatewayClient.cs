@@ -49,25 +49,22 @@ namespace DataGateway {
             // FaultException derives from CommunicationException, so its handler must come first.
             // Otherwise errors reported by the server would cause a reconnect and a second apply.
             try {
-                object AS_ApplyUpdates = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors,
-                    out ErrorCount, ref OwnerData);
                 // A null result becomes DBNull.Value, so the COM caller receives a Null Variant
                 // instead of an empty one.
-                return AS_ApplyUpdates == null ? DBNull.Value : AS_ApplyUpdates;
+                return com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors,
+                    out ErrorCount, ref OwnerData) ?? DBNull.Value;
             } catch (FaultException ex) {
                 throw new COMException(ex.Message);
             } catch (CommunicationException ex) {
                 // The call is retried only once. If the reconnect or the second call throws, that
                 // exception leaves the method unwrapped.
                 InicializaServer();
-                object AS_ApplyUpdates = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors,
-                    out ErrorCount, ref OwnerData);
-                return AS_ApplyUpdates == null ? DBNull.Value : AS_ApplyUpdates;
+                return com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors,
+                    out ErrorCount, ref OwnerData) ?? DBNull.Value;
             } catch (TimeoutException ex) {
                 InicializaServer();
-                object AS_ApplyUpdates = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors,
-                    out ErrorCount, ref OwnerData);
-                return AS_ApplyUpdates == null ? DBNull.Value : AS_ApplyUpdates;
+                return com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors,
+                    out ErrorCount, ref OwnerData) ?? DBNull.Value;
             } catch (Exception ex) {
                 throw new COMException(ex.GetType().FullName + ex.Message);
             }
@@ -79,8 +76,8 @@ namespace DataGateway {
             // array, for example DBNull becomes { "" }.
             if (CommandText == null) CommandText = "";
             if (Params is DBNull) Params = "";
-            object[] arrParams = Params is object[] && !(Params is DBNull)
-                ? (object[])(Params)
+            object[] arrParams = Params is object[]
+                ? (object[])Params
                 : new object[] { Params };
             try {
                 object rsReturn = com.AS_GetRecords(ProviderName, Count, out RecsOut,
@@ -111,7 +108,7 @@ namespace DataGateway {
         public object AS_DataRequest(string ProviderName, object Data) {
             // This cast runs outside the try block, so a Data value that is neither DBNull nor
             // object[] throws an unwrapped InvalidCastException.
-            object[] arrData = (!(Data is DBNull)) ? (object[])(Data) : new object[] { "" };
+            object[] arrData = !(Data is DBNull) ? (object[])Data : new object[] { "" };
             try {
                 return com.AS_DataRequest(ProviderName, arrData);
             } catch (FaultException ex) {
@@ -311,8 +308,7 @@ namespace DataGateway {
         public int GenerarRMT(object pDataIN) {
             try {
                 object[] t_data = (object[])pDataIN;
-                int Valor = com.GenerarRMT(t_data);
-                return Valor;
+                return com.GenerarRMT(t_data);
             } catch (FaultException ex) {
                 throw new COMException(ex.Message);
             } catch (CommunicationException ex) {
